@@ -856,15 +856,15 @@ namespace WonderWord
         {
             int myArrayWidth = -1, myArrayHeight, addArrayHeight, addArrayWidth = -1;
             bool equalDimensions = false;
-            myArrayHeight = array.Length; addArrayHeight = arrayadd.Count; myArrayWidth = array[0].Length;
-            if (addArrayHeight > 0) addArrayWidth = arrayadd[0].Length;
 
-            if (array == null || myArrayHeight == 0) throw new Exception("You must supply an array with data in it");
+            if (array == null || array.Length == 0) throw new Exception("You must supply an array with data in it");
             if (arrayadd == null) throw new Exception("You must supply a new array");
             if (words.Length == 0) throw new Exception("You must supply words with data in it");
             if (arrayadd == null) throw new Exception("You must supply a defined arrayadd string list");
             if (wordadd == null) throw new Exception("You must supply a defined wordadd string list");
             if (Uwords == null) throw new Exception("You must supply a defined Uwords Dictionary of keywords");
+            myArrayHeight = array.Length; addArrayHeight = arrayadd.Count; myArrayWidth = array[0].Length;
+            if (addArrayHeight > 0) addArrayWidth = arrayadd[0].Length;
             // For example, two grids 5 rows tall, 4 and 3 wide, are joined side by side into rows
             // 7 wide. Two 5 by 5 grids are stacked instead, giving 10 rows.
             if (myArrayHeight == addArrayHeight && (myArrayWidth != addArrayWidth || myArrayHeight > myArrayWidth))
@@ -883,11 +883,14 @@ namespace WonderWord
             }
             else
             {
+                // Stacked rows must match the width of arrayadd's first row, or of array's first
+                // row when arrayadd is empty.
+                int stackWidth;
+                if (addArrayHeight > 0) stackWidth = addArrayWidth; else stackWidth = myArrayWidth;
                 foreach (String s in array)
                 {
-                    // In this branch only array's own rows are checked against its first row. A
-                    // mismatch throws after earlier rows were added.
-                    if (s.Length != myArrayWidth) throw new Exception(String.Format("You must supply a consistent width array for words, {0} should match {1}", s.Length, myArrayWidth));
+                    // A mismatch throws after earlier rows were added.
+                    if (s.Length != stackWidth) throw new Exception(String.Format("You must supply a consistent width array for words, {0} should match {1}", s.Length, stackWidth));
                     arrayadd.Add(s);
                 }
             }

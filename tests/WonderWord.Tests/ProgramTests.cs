@@ -105,6 +105,9 @@ namespace WonderWord.Tests
             Assert.Empty(found);
             Assert.Equal(1, Run(out found, out error, "abc\nab\n\ncat\n"));
             Assert.Equal("You must supply a consistent width array for words, 2 should match 3" + Environment.NewLine, error);
+            // Stacked puzzles of different heights must also share one width.
+            Assert.Equal(1, Run(out found, out error, "abc\ndef\n\nad\n", "ghij\nklmn\nopqr\n\nkop\n"));
+            Assert.Equal("You must supply a consistent width array for words, 4 should match 3" + Environment.NewLine, error);
             Assert.Equal(1, RunFiles(out found, out error, Path.Combine(folder, "missing.txt")));
             Assert.StartsWith("Could not find file", error);
             Assert.DoesNotContain(" at ", error);
