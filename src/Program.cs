@@ -49,7 +49,7 @@ namespace WonderWord
             #endregion
             #region Evaluate Data
             int All;
-            bool HasRight, HasDiag;
+            bool HasForward, HasReverse;
             String key, rkey;
             List<Keyword> lK, lK2;
             int KeyC;
@@ -76,15 +76,15 @@ namespace WonderWord
                         // from the grid. So this builds one key per length, from 1 to Length, for
                         // the word and for its reverse.
                         All = kW.Length + 1;
-                        HasRight = true;
-                        HasDiag = true;
+                        HasForward = true;
+                        HasReverse = true;
                         // Each chain stops at the first key that this word does not share with two
                         // or more earlier words.
-                        for (j = 1; j < All && (HasDiag || HasRight); j++)
+                        for (j = 1; j < All && (HasReverse || HasForward); j++)
                         {
                             key = kW.KeyVal(j);
                             rkey = kW.RevKeyVal(j);
-                            if (HasRight)
+                            if (HasForward)
                             {
                                 // A missing key throws KeyNotFoundException, and the catch creates
                                 // and stores the empty list.
@@ -103,19 +103,19 @@ namespace WonderWord
                                 // longer keys are not needed. Count 2 means the key had one owner
                                 // until now; AddKeys is called only at that moment, and this chain
                                 // stops too. Above 2, the chain goes on to the next length.
-                                if (KeyC == 1) HasRight = false;
+                                if (KeyC == 1) HasForward = false;
                                 else if (KeyC == 2)
                                 {
-                                    HasRight = false;
+                                    HasForward = false;
                                     AddKeys(key, KeyVals);
                                 }
                                 // When the reverse key equals the forward one, the entry was just
                                 // added. The reverse chain takes the forward chain's state rather
                                 // than adding the word twice.
                                 if (rkey == key)
-                                    HasDiag = HasRight;
+                                    HasReverse = HasForward;
                             }
-                            if (rkey != key && HasDiag)
+                            if (rkey != key && HasReverse)
                             {
                                 try
                                 {
@@ -128,10 +128,10 @@ namespace WonderWord
                                 }
                                 lK2.Add(kW);
                                 KeyC = lK2.Count;
-                                if (KeyC == 1) HasDiag = false;
+                                if (KeyC == 1) HasReverse = false;
                                 else if (KeyC == 2)
                                 {
-                                    HasDiag = false;
+                                    HasReverse = false;
                                     AddKeys(rkey, KeyVals);
                                 }
                             }
@@ -154,10 +154,10 @@ namespace WonderWord
             List<int> laH;
             List<Keyword> lks;
             bool ok;
-            int LL, LO, COL;
+            int readCol, readRow, span;
             const int VTX = 0, VTY = 1;
-            bool LastFRight, LastFAcross;
-            int ABC, UDB;
+            bool forwardMatch, reverseMatch;
+            int colStep, rowStep;
             List<int> lak2;
             bool used2;
             for (m = 0; m < arrayHeight; m++)
@@ -200,47 +200,47 @@ namespace WonderWord
                             found = true;
                             kW = lks[0];
                             ok = false;
-                            ABC = vectors[k, VTX];
-                            UDB = vectors[k, VTY];
-                            LL = l + ABC;
-                            LO = m + UDB;
+                            colStep = vectors[k, VTX];
+                            rowStep = vectors[k, VTY];
+                            readCol = l + colStep;
+                            readRow = m + rowStep;
                             // Skip this direction when the next cell is off the grid or even the
                             // shortest word cannot fit. For example, in a 10-wide grid with a
                             // 3-letter shortest word (maxKey 2), column 8 going right gives 8 + 2
                             // = 10, so nothing fits. The left edge is never checked, since the
                             // column step is 0 or 1.
-                            if (LL == arrayLength || LO == arrayHeight || LO < 0 || l + ABC*maxKey >= arrayLength || m + UDB *maxKey < 0 || m + UDB * maxKey >= arrayHeight) found = false;
+                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0 || l + colStep*maxKey >= arrayLength || m + rowStep *maxKey < 0 || m + rowStep * maxKey >= arrayHeight) found = false;
                             #region Get Compromised String if there is only one keyword and it stays inside the array
                             // One keyword owns this first letter, so the whole word is compared at
                             // once instead of prefix by prefix.
                             if (lks.Count == 1 && found)
                             {
                                 // This is the offset of the word's last letter from this cell.
-                                COL = kW.Length - 1;
+                                span = kW.Length - 1;
                                 // When the word would run off the grid nothing is recorded here;
                                 // found stays true and the prefix loop below takes over.
-                                if (l + ABC * COL < arrayLength && m + UDB * COL >= 0 && m + UDB * COL < arrayHeight)
+                                if (l + colStep * span < arrayLength && m + rowStep * span >= 0 && m + rowStep * span < arrayHeight)
                                 {
-                                    LastFRight = false;
-                                    LastFAcross = false;
-                                    if (kW.Upperword[0] == f[l]) LastFRight = true;
+                                    forwardMatch = false;
+                                    reverseMatch = false;
+                                    if (kW.Upperword[0] == f[l]) forwardMatch = true;
                                     // A reverse match means the word itself starts at the far end
                                     // and runs against the step.
-                                    if (kW.ReverseWord[0] == f[l]) LastFAcross = true;
+                                    if (kW.ReverseWord[0] == f[l]) reverseMatch = true;
                                     i = 1;
-                                    LL = l + ABC;
-                                    LO = m + UDB;
-                                    while ((LastFRight || LastFAcross) && i <= COL)
+                                    readCol = l + colStep;
+                                    readRow = m + rowStep;
+                                    while ((forwardMatch || reverseMatch) && i <= span)
                                     {
-                                        if (LastFRight && kW.Upperword[i] != uArray[LO][LL])
-                                            LastFRight = false;
-                                        if (LastFAcross && kW.ReverseWord[i] != uArray[LO][LL])
-                                            LastFAcross = false;
+                                        if (forwardMatch && kW.Upperword[i] != uArray[readRow][readCol])
+                                            forwardMatch = false;
+                                        if (reverseMatch && kW.ReverseWord[i] != uArray[readRow][readCol])
+                                            reverseMatch = false;
                                         i++;
-                                        LL += ABC;
-                                        LO += UDB;
+                                        readCol += colStep;
+                                        readRow += rowStep;
                                     }
-                                    if (LastFRight)
+                                    if (forwardMatch)
                                     {
                                         try
                                         {
@@ -253,10 +253,10 @@ namespace WonderWord
                                         }
                                         lak2.Add(l);
                                         lak2.Add(m);
-                                        lak2.Add(ABC);
-                                        lak2.Add(UDB);
+                                        lak2.Add(colStep);
+                                        lak2.Add(rowStep);
                                     }
-                                    else if (LastFAcross)
+                                    else if (reverseMatch)
                                     {
                                         try
                                         {
@@ -267,28 +267,28 @@ namespace WonderWord
                                             lak2 = new List<int>();
                                             KeyLoks[kW.OrigWord] = lak2;
                                         }
-                                        COL = kW.OrigWord.Length - 1;
+                                        span = kW.OrigWord.Length - 1;
                                         // For example, reading right from column 2, row 5 as T, A,
                                         // C finds "CAT" starting at column 4, row 5 with steps -1,
                                         // 0.
-                                        lak2.Add(l + ABC * COL);
-                                        lak2.Add(m + UDB * COL);
-                                        lak2.Add(ABC * -1);
-                                        lak2.Add(UDB * -1);
+                                        lak2.Add(l + colStep * span);
+                                        lak2.Add(m + rowStep * span);
+                                        lak2.Add(colStep * -1);
+                                        lak2.Add(rowStep * -1);
                                     }
                                     else found = false;
                                 }
                             }
                             #endregion
-                            // After a full-word check, LL and LO point just past the word's end;
-                            // this stops reading when that cell, or the first next cell, is off
-                            // the grid.
-                            if (LL == arrayLength || LO == arrayHeight || LO < 0) found = false;
+                            // After a full-word check, readCol and readRow point just past the
+                            // word's end; this stops reading when that cell, or the first next
+                            // cell, is off the grid.
+                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0) found = false;
                             while (found)
                             {
                                 // searchHelper accumulates the letters read from the start cell
                                 // along this direction.
-                                searchHelper.Append(uArray[LO][LL]);
+                                searchHelper.Append(uArray[readRow][readCol]);
                                 //If cache no longer contains some key then the key isn't valid so break to find next key
                                 if (!KeyVals.ContainsKey(searchHelper.ToString()))
                                     found = false;
@@ -300,46 +300,46 @@ namespace WonderWord
                                     {
                                         found = false;
                                         kW = lks[0];
-                                        COL = kW.Length;
-                                        // COL is a length here, not a last offset, hence <= and >=
+                                        span = kW.Length;
+                                        // span is a length here, not a last offset, hence <= and >=
                                         // -1. For example, a 4-letter word at row 3 going up gives
                                         // 3 - 4 = -1, which passes because its last letter lands
                                         // on row 0.
-                                        if (l + ABC * COL <= arrayLength && m + UDB * COL >= -1 && m + UDB * COL <= arrayHeight)
+                                        if (l + colStep * span <= arrayLength && m + rowStep * span >= -1 && m + rowStep * span <= arrayHeight)
                                         {
-                                            LastFRight = false;
-                                            LastFAcross = false;
+                                            forwardMatch = false;
+                                            reverseMatch = false;
                                             i = searchHelper.Length;
-                                            if (kW.KeyVal(i) == searchHelper.ToString()) LastFRight = true;
-                                            if (kW.RevKeyVal(i) == searchHelper.ToString()) LastFAcross = true;
+                                            if (kW.KeyVal(i) == searchHelper.ToString()) forwardMatch = true;
+                                            if (kW.RevKeyVal(i) == searchHelper.ToString()) reverseMatch = true;
                                             i--;
                                             // Resumes at the last letter already read, which the
                                             // loop below compares again before moving on.
-                                            LL = l + ABC * i;
-                                            LO = m + UDB * i;
-                                            if (LL == arrayLength || LO == arrayHeight || LO < 0)
+                                            readCol = l + colStep * i;
+                                            readRow = m + rowStep * i;
+                                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0)
                                             {
-                                                LastFRight = false;
-                                                LastFAcross = false;
+                                                forwardMatch = false;
+                                                reverseMatch = false;
                                                 found = false;
                                             }
-                                            while ((LastFRight || LastFAcross) && i < COL)
+                                            while ((forwardMatch || reverseMatch) && i < span)
                                             {
-                                                if (LastFRight && kW.Upperword[i] != uArray[LO][LL]) LastFRight = false;
-                                                if (LastFAcross && kW.ReverseWord[i] != uArray[LO][LL]) LastFAcross = false;
-                                                LL += ABC;
-                                                LO += UDB;
+                                                if (forwardMatch && kW.Upperword[i] != uArray[readRow][readCol]) forwardMatch = false;
+                                                if (reverseMatch && kW.ReverseWord[i] != uArray[readRow][readCol]) reverseMatch = false;
+                                                readCol += colStep;
+                                                readRow += rowStep;
                                                 i++;
                                                 // The cell after the last letter may be off the
                                                 // grid; only an off-grid cell before the end fails
                                                 // the match.
-                                                if (i != COL && (LL == arrayLength || LO == arrayHeight || LO < 0))
+                                                if (i != span && (readCol == arrayLength || readRow == arrayHeight || readRow < 0))
                                                 {
-                                                    LastFRight = false;
-                                                    LastFAcross = false;
+                                                    forwardMatch = false;
+                                                    reverseMatch = false;
                                                 }
                                             }
-                                            if (LastFRight)
+                                            if (forwardMatch)
                                             {
                                                 try
                                                 {
@@ -352,10 +352,10 @@ namespace WonderWord
                                                 }
                                                 lak2.Add(l);
                                                 lak2.Add(m);
-                                                lak2.Add(ABC);
-                                                lak2.Add(UDB);
+                                                lak2.Add(colStep);
+                                                lak2.Add(rowStep);
                                             }
-                                            else if (LastFAcross)
+                                            else if (reverseMatch)
                                             {
                                                 try
                                                 {
@@ -367,10 +367,10 @@ namespace WonderWord
                                                     KeyLoks[kW.OrigWord] = lak2;
                                                 }
                                                 i = kW.OrigWord.Length - 1;
-                                                lak2.Add(l + ABC * i);
-                                                lak2.Add(m + UDB * i);
-                                                lak2.Add(ABC * -1);
-                                                lak2.Add(UDB * -1);
+                                                lak2.Add(l + colStep * i);
+                                                lak2.Add(m + rowStep * i);
+                                                lak2.Add(colStep * -1);
+                                                lak2.Add(rowStep * -1);
                                             }
                                         }
                                         // Clearing here ends this direction; the next direction
@@ -402,8 +402,8 @@ namespace WonderWord
                                                 }
                                                 lak2.Add(l);
                                                 lak2.Add(m);
-                                                lak2.Add(ABC);
-                                                lak2.Add(UDB);
+                                                lak2.Add(colStep);
+                                                lak2.Add(rowStep);
                                             }
                                             else if (kw.ReverseWord == searchHelper.ToString())
                                             {
@@ -417,10 +417,10 @@ namespace WonderWord
                                                     KeyLoks[kw.OrigWord] = lak2;
                                                 }
                                                 i = kw.OrigWord.Length - 1;
-                                                lak2.Add(l + ABC * i);
-                                                lak2.Add(m + UDB * i);
-                                                lak2.Add(ABC * -1);
-                                                lak2.Add(UDB * -1);
+                                                lak2.Add(l + colStep * i);
+                                                lak2.Add(m + rowStep * i);
+                                                lak2.Add(colStep * -1);
+                                                lak2.Add(rowStep * -1);
                                             }
                                         }
                                         if (lks.Count == 1)
@@ -430,7 +430,7 @@ namespace WonderWord
                                     // key. Once pinned, each further letter must match that
                                     // keyword forward or reversed, and reading past its length
                                     // stops the search.
-                                    COL = searchHelper.Length;
+                                    span = searchHelper.Length;
                                     if (!ok)
                                     {
                                         if (KeyVals.ContainsKey(searchHelper.ToString()))
@@ -447,17 +447,17 @@ namespace WonderWord
                                     }
                                     else
                                     {
-                                        COL--;
-                                        if (kW.Upperword.Length - 1 < COL)
+                                        span--;
+                                        if (kW.Upperword.Length - 1 < span)
                                             found = false;
-                                        else if (kW.Upperword[COL] != searchHelper[COL] && kW.ReverseWord[COL] != searchHelper[COL])
+                                        else if (kW.Upperword[span] != searchHelper[span] && kW.ReverseWord[span] != searchHelper[span])
                                             found = false;
                                     }
-                                    LL += ABC;
-                                    LO += UDB;
+                                    readCol += colStep;
+                                    readRow += rowStep;
                                     // Only the right edge is checked for columns; the row check
                                     // covers top and bottom.
-                                    if(LL == arrayLength || LO == arrayHeight || LO < 0) found = false;
+                                    if(readCol == arrayLength || readRow == arrayHeight || readRow < 0) found = false;
                                 }
                             }
                         }
@@ -502,7 +502,7 @@ namespace WonderWord
             #endregion
             #region Evaluate Data
             int All;
-            bool HasRight, HasDiag;
+            bool HasForward, HasReverse;
             String key, rkey;
             List<Keyword> lK, lK2;
             int KeyC;
@@ -518,15 +518,15 @@ namespace WonderWord
                         Uwords[kW.ReverseWord] = false;
                         Uwords[kW.Upperword] = true;
                         All = kW.Length + 1;
-                        HasRight = true;
-                        HasDiag = true;
+                        HasForward = true;
+                        HasReverse = true;
                         // Builds the same prefix chains as WonderWord, stopping each at the first
                         // key not shared with two or more earlier words.
-                        for (j = 1; j < All && (HasDiag || HasRight); j++)
+                        for (j = 1; j < All && (HasReverse || HasForward); j++)
                         {
                             key = kW.KeyVal(j);
                             rkey = kW.RevKeyVal(j);
-                            if (HasRight)
+                            if (HasForward)
                             {
                                 if (KeyVals.ContainsKey(key))
                                     lK = KeyVals[key];
@@ -537,18 +537,18 @@ namespace WonderWord
                                 }
                                 lK.Add(kW);
                                 KeyC = lK.Count;
-                                if (KeyC == 1) HasRight = false;
+                                if (KeyC == 1) HasForward = false;
                                 else if (KeyC == 2)
                                 {
-                                    HasRight = false;
+                                    HasForward = false;
                                     AddKeys(key, KeyVals);
                                 }
                                 // Same rule as in WonderWord: an equal reverse key follows the
                                 // forward chain's state.
                                 if (rkey == key)
-                                    HasDiag = HasRight;
+                                    HasReverse = HasForward;
                             }
-                            if (rkey != key && HasDiag)
+                            if (rkey != key && HasReverse)
                             {
                                 if (KeyVals.ContainsKey(rkey))
                                     lK2 = KeyVals[rkey];
@@ -559,10 +559,10 @@ namespace WonderWord
                                 }
                                 lK2.Add(kW);
                                 KeyC = lK2.Count;
-                                if (KeyC == 1) HasDiag = false;
+                                if (KeyC == 1) HasReverse = false;
                                 else if (KeyC == 2)
                                 {
-                                    HasDiag = false;
+                                    HasReverse = false;
                                     AddKeys(rkey, KeyVals);
                                 }
                             }
@@ -582,9 +582,9 @@ namespace WonderWord
             List<int> laH;
             List<Keyword> lks;
             bool ok;
-            int LL, LO, COL, ROW, ABC;
-            const int THX=0, VTY=1;
-            bool LastFRight, LastFAcross, used2;
+            int readCol, readRow, span, rowStep, colStep;
+            const int VTX=0, VTY=1;
+            bool forwardMatch, reverseMatch, used2;
             List<int> lak2;
             for (m = 0; m < arrayHeight; m++)
             {
@@ -620,41 +620,41 @@ namespace WonderWord
                             searchHelper.Append(textual);
 
                             found = true;
-                            // ROW is the row step and ABC the column step, so ABC is never
-                            // negative.
-                            ROW = vectors[k, VTY];
-                            ABC = vectors[k, THX];
-                            LL = l + ABC;
-                            LO = m + ROW;
+                            // rowStep is the row step and colStep the column step, so colStep is
+                            // never negative.
+                            rowStep = vectors[k, VTY];
+                            colStep = vectors[k, VTX];
+                            readCol = l + colStep;
+                            readRow = m + rowStep;
                             // Skip when the next cell is off the grid or the shortest word cannot
                             // fit from here.
-                            if ( LL == arrayLength || LO == arrayHeight || LO < 0 || l + ABC * maxKey >= arrayLength || m + ROW * maxKey < 0 || m + ROW * maxKey >= arrayHeight) found = false;
+                            if ( readCol == arrayLength || readRow == arrayHeight || readRow < 0 || l + colStep * maxKey >= arrayLength || m + rowStep * maxKey < 0 || m + rowStep * maxKey >= arrayHeight) found = false;
                             kW = lks[0];
                             ok = false;
                             #region Get Compromised String if there is only one keyword and it stays inside the array
                             if (lks.Count == 1 && found)
                             {
-                                COL = kW.Length - 1;
-                                if (l + ABC * COL < arrayLength && m + ROW * COL >= 0 && m + ROW * COL < arrayHeight)
+                                span = kW.Length - 1;
+                                if (l + colStep * span < arrayLength && m + rowStep * span >= 0 && m + rowStep * span < arrayHeight)
                                 {
-                                    LastFRight = false;
-                                    LastFAcross = false;
-                                    if (kW.Upperword[0] == f[l]) LastFRight = true;
-                                    if (kW.ReverseWord[0] == f[l]) LastFAcross = true;
+                                    forwardMatch = false;
+                                    reverseMatch = false;
+                                    if (kW.Upperword[0] == f[l]) forwardMatch = true;
+                                    if (kW.ReverseWord[0] == f[l]) reverseMatch = true;
                                     i = 1;
-                                    LL = l + ABC;
-                                    LO = m + ROW;
-                                    while ((LastFRight || LastFAcross) && i <= COL)
+                                    readCol = l + colStep;
+                                    readRow = m + rowStep;
+                                    while ((forwardMatch || reverseMatch) && i <= span)
                                     {
-                                        if (LastFRight && kW.Upperword[i] != uArray[LO][LL])
-                                            LastFRight = false;
-                                        if (LastFAcross && kW.ReverseWord[i] != uArray[LO][LL])
-                                            LastFAcross = false;
+                                        if (forwardMatch && kW.Upperword[i] != uArray[readRow][readCol])
+                                            forwardMatch = false;
+                                        if (reverseMatch && kW.ReverseWord[i] != uArray[readRow][readCol])
+                                            reverseMatch = false;
                                         i++;
-                                        LL += ABC;
-                                        LO += ROW;
+                                        readCol += colStep;
+                                        readRow += rowStep;
                                     }
-                                    if (LastFRight)
+                                    if (forwardMatch)
                                     {
                                         if (KeyLoks.ContainsKey(kW.OrigWord))
                                             lak2 = KeyLoks[kW.OrigWord];
@@ -665,10 +665,10 @@ namespace WonderWord
                                         }
                                         lak2.Add(l);
                                         lak2.Add(m);
-                                        lak2.Add(ABC);
-                                        lak2.Add(ROW);
+                                        lak2.Add(colStep);
+                                        lak2.Add(rowStep);
                                     }
-                                    else if (LastFAcross)
+                                    else if (reverseMatch)
                                     {
                                         if (KeyLoks.ContainsKey(kW.OrigWord))
                                             lak2 = KeyLoks[kW.OrigWord];
@@ -677,20 +677,20 @@ namespace WonderWord
                                             lak2 = new List<int>();
                                             KeyLoks[kW.OrigWord] = lak2;
                                         }
-                                        COL = kW.OrigWord.Length - 1;
-                                        lak2.Add(l + ABC * COL);
-                                        lak2.Add(m + ROW * COL);
-                                        lak2.Add(ABC * -1);
-                                        lak2.Add(ROW * -1);
+                                        span = kW.OrigWord.Length - 1;
+                                        lak2.Add(l + colStep * span);
+                                        lak2.Add(m + rowStep * span);
+                                        lak2.Add(colStep * -1);
+                                        lak2.Add(rowStep * -1);
                                     }
                                     else found = false;
                                 }
                             }
                             #endregion
-                            if (LL == arrayLength || LO == arrayHeight || LO < 0) found = false;
+                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0) found = false;
                             while (found)
                             {
-                                searchHelper.Append(uArray[LO][LL]);
+                                searchHelper.Append(uArray[readRow][readCol]);
                                 //If cache no longer contains some key then the key isn't valid so break to find next key
                                 if (!KeyVals.ContainsKey(searchHelper.ToString()))
                                     found = false;
@@ -702,41 +702,41 @@ namespace WonderWord
                                     {
                                         found = false;
                                         kW = lks[0];
-                                        COL = kW.Length;
-                                        // COL is the word's length, so the bounds use <= and >= -1
+                                        span = kW.Length;
+                                        // span is the word's length, so the bounds use <= and >= -1
                                         // to place its last letter inside the grid.
-                                        if (l + ABC * COL <= arrayLength && m + ROW * COL >= -1 && m + ROW * COL <= arrayHeight)
+                                        if (l + colStep * span <= arrayLength && m + rowStep * span >= -1 && m + rowStep * span <= arrayHeight)
                                         {
-                                            LastFRight = false;
-                                            LastFAcross = false;
+                                            forwardMatch = false;
+                                            reverseMatch = false;
                                             i = searchHelper.Length;
-                                            if (kW.KeyVal(i) == searchHelper.ToString()) LastFRight = true;
-                                            if (kW.RevKeyVal(i) == searchHelper.ToString()) LastFAcross = true;
+                                            if (kW.KeyVal(i) == searchHelper.ToString()) forwardMatch = true;
+                                            if (kW.RevKeyVal(i) == searchHelper.ToString()) reverseMatch = true;
                                             i--;
-                                            LL = l + ABC * i;
-                                            LO = m + ROW * i;
-                                            if (LL == arrayLength || LO == arrayHeight || LO < 0)
+                                            readCol = l + colStep * i;
+                                            readRow = m + rowStep * i;
+                                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0)
                                             {
-                                                LastFRight = false;
-                                                LastFAcross = false;
+                                                forwardMatch = false;
+                                                reverseMatch = false;
                                                 found = false;
                                             }
-                                            while ((LastFRight || LastFAcross) && i < COL)
+                                            while ((forwardMatch || reverseMatch) && i < span)
                                             {
-                                                if (LastFRight && kW.Upperword[i] != uArray[LO][LL]) LastFRight = false;
-                                                if (LastFAcross && kW.ReverseWord[i] != uArray[LO][LL]) LastFAcross = false;
-                                                LL += ABC;
-                                                LO += ROW;
+                                                if (forwardMatch && kW.Upperword[i] != uArray[readRow][readCol]) forwardMatch = false;
+                                                if (reverseMatch && kW.ReverseWord[i] != uArray[readRow][readCol]) reverseMatch = false;
+                                                readCol += colStep;
+                                                readRow += rowStep;
                                                 i++;
                                                 // An off-grid cell right after the last letter does
                                                 // not fail the match.
-                                                if (i != COL && (LL == arrayLength || LO == arrayHeight || LO < 0))
+                                                if (i != span && (readCol == arrayLength || readRow == arrayHeight || readRow < 0))
                                                 {
-                                                    LastFRight = false;
-                                                    LastFAcross = false;
+                                                    forwardMatch = false;
+                                                    reverseMatch = false;
                                                 }
                                             }
-                                            if (LastFRight)
+                                            if (forwardMatch)
                                             {
                                                 if (KeyLoks.ContainsKey(kW.OrigWord))
                                                     lak2 = KeyLoks[kW.OrigWord];
@@ -747,10 +747,10 @@ namespace WonderWord
                                                 }
                                                 lak2.Add(l);
                                                 lak2.Add(m);
-                                                lak2.Add(ABC);
-                                                lak2.Add(ROW);
+                                                lak2.Add(colStep);
+                                                lak2.Add(rowStep);
                                             }
-                                            else if (LastFAcross)
+                                            else if (reverseMatch)
                                             {
                                                 if (KeyLoks.ContainsKey(kW.OrigWord))
                                                     lak2 = KeyLoks[kW.OrigWord];
@@ -759,11 +759,11 @@ namespace WonderWord
                                                     lak2 = new List<int>();
                                                     KeyLoks[kW.OrigWord] = lak2;
                                                 }
-                                                COL = kW.OrigWord.Length - 1;
-                                                lak2.Add(l + ABC * COL);
-                                                lak2.Add(m + ROW * COL);
-                                                lak2.Add(ABC * -1);
-                                                lak2.Add(ROW * -1);
+                                                span = kW.OrigWord.Length - 1;
+                                                lak2.Add(l + colStep * span);
+                                                lak2.Add(m + rowStep * span);
+                                                lak2.Add(colStep * -1);
+                                                lak2.Add(rowStep * -1);
                                             }
                                         }
                                         found = false; searchHelper.Clear();
@@ -786,8 +786,8 @@ namespace WonderWord
                                                 }
                                                 lak2.Add(l);
                                                 lak2.Add(m);
-                                                lak2.Add(ABC);
-                                                lak2.Add(ROW);
+                                                lak2.Add(colStep);
+                                                lak2.Add(rowStep);
                                             }
                                             else if (kw.ReverseWord == searchHelper.ToString())
                                             {
@@ -798,17 +798,17 @@ namespace WonderWord
                                                     lak2 = new List<int>();
                                                     KeyLoks[kw.OrigWord] = lak2;
                                                 }
-                                                COL = kw.OrigWord.Length - 1;
-                                                lak2.Add(l + ABC * COL);
-                                                lak2.Add(m + ROW * COL);
-                                                lak2.Add(ABC * -1);
-                                                lak2.Add(ROW * -1);
+                                                span = kw.OrigWord.Length - 1;
+                                                lak2.Add(l + colStep * span);
+                                                lak2.Add(m + rowStep * span);
+                                                lak2.Add(colStep * -1);
+                                                lak2.Add(rowStep * -1);
                                             }
                                         }
                                         if (lks.Count == 1)
                                             found = false;
                                     }
-                                    COL = searchHelper.Length;
+                                    span = searchHelper.Length;
                                     if (!ok)
                                     {
                                         if (KeyVals.ContainsKey(searchHelper.ToString()))
@@ -825,15 +825,15 @@ namespace WonderWord
                                     }
                                     else
                                     {
-                                        COL--;
-                                        if (kW.Upperword.Length - 1 < COL)
+                                        span--;
+                                        if (kW.Upperword.Length - 1 < span)
                                             found = false;
-                                        else if (kW.Upperword[COL] != searchHelper[COL] && kW.ReverseWord[COL] != searchHelper[COL])
+                                        else if (kW.Upperword[span] != searchHelper[span] && kW.ReverseWord[span] != searchHelper[span])
                                             found = false;
                                     }
-                                    LL += ABC;
-                                    LO += ROW;
-                                    if(LL == arrayLength || LO == arrayHeight || LO < 0) found = false;
+                                    readCol += colStep;
+                                    readRow += rowStep;
+                                    if(readCol == arrayLength || readRow == arrayHeight || readRow < 0) found = false;
                                 }
                             }
                         }
