@@ -26,13 +26,13 @@ namespace WonderWord
             StringBuilder sb = new StringBuilder();
             StringBuilder sb2 = new StringBuilder();
             Dictionary<string, bool> Uwords = new Dictionary<string, bool>();
-            int i, j, k, l, m, maxKey = int.MaxValue, arrayHeight = array.GetLength(0), arrayLength = array[0].Length;
+            int i, j, k, l, m, minKey = int.MaxValue, arrayHeight = array.GetLength(0), arrayWidth = array[0].Length;
             // Only four steps, as (column, row): up-right, right, down-right, down. The other four
             // directions are covered by matching each word's reverse. So the column step is never
             // negative and only the right edge needs checking for columns.
             int[,] vectors = new int[,] { { 1, -1 }, { 1, 0 }, { 1, 1 }, { 0, 1 } };
             // Indexed by column first, then row.
-            used = new byte[arrayLength, arrayHeight];
+            used = new byte[arrayWidth, arrayHeight];
             String[] uArray = new String[arrayHeight];
             //Hope that, at this level, these are painless.
             for (m = 0; m < arrayHeight; m++)
@@ -40,7 +40,7 @@ namespace WonderWord
                 uArray[m] = array[m].ToUpper();
                 // The width check runs on the upper-cased row against the first row's original
                 // width.
-                if (uArray[m].Length != arrayLength) throw new Exception(String.Format("Passed array MUST have the same width. First: {0} This: {1}", arrayLength, uArray[m].Length));
+                if (uArray[m].Length != arrayWidth) throw new Exception(String.Format("Passed array MUST have the same width. First: {0} This: {1}", arrayWidth, uArray[m].Length));
             }
             #region Initial Setup
             // Setup time covers only the upper-casing and width checks.
@@ -59,10 +59,10 @@ namespace WonderWord
                 // Empty words are skipped and do not count toward the shortest length.
                 if (w.Length > 0)
                 {
-                    // maxKey ends as the shortest non-empty word length. It stays int.MaxValue
+                    // minKey ends as the shortest non-empty word length. It stays int.MaxValue
                     // when there are none, but then KeyVals stays empty and the search never uses
                     // it.
-                    if (w.Length < maxKey) maxKey = w.Length;
+                    if (w.Length < minKey) minKey = w.Length;
                     kW = new Keyword(w);
                     // A word counts as a repeat when it, or its reverse, was seen before, because
                     // both spellings are stored. For example, after "STOP", "POTS" is skipped. The
@@ -146,7 +146,7 @@ namespace WonderWord
             nowTime = HighResolutionDateTime.UtcNow.Ticks;
             // Turns the shortest length into the offset of that word's last letter; a 3-letter
             // shortest word gives 2.
-            maxKey--;
+            minKey--;
             StringBuilder searchHelper = new StringBuilder();
             String f;
             bool found;
@@ -163,7 +163,7 @@ namespace WonderWord
             for (m = 0; m < arrayHeight; m++)
             {
                 f = uArray[m];
-                for (l = 0; l < arrayLength; l++)
+                for (l = 0; l < arrayWidth; l++)
                 {
                     textual = f[l].ToString();
                     // A one-letter word is recorded at every cell holding it, keyed by the
@@ -206,10 +206,10 @@ namespace WonderWord
                             readRow = m + rowStep;
                             // Skip this direction when the next cell is off the grid or even the
                             // shortest word cannot fit. For example, in a 10-wide grid with a
-                            // 3-letter shortest word (maxKey 2), column 8 going right gives 8 + 2
+                            // 3-letter shortest word (minKey 2), column 8 going right gives 8 + 2
                             // = 10, so nothing fits. The left edge is never checked, since the
                             // column step is 0 or 1.
-                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0 || l + colStep*maxKey >= arrayLength || m + rowStep *maxKey < 0 || m + rowStep * maxKey >= arrayHeight) found = false;
+                            if (readCol == arrayWidth || readRow == arrayHeight || readRow < 0 || l + colStep*minKey >= arrayWidth || m + rowStep *minKey < 0 || m + rowStep * minKey >= arrayHeight) found = false;
                             #region Get Compromised String if there is only one keyword and it stays inside the array
                             // One keyword owns this first letter, so the whole word is compared at
                             // once instead of prefix by prefix.
@@ -219,7 +219,7 @@ namespace WonderWord
                                 span = kW.Length - 1;
                                 // When the word would run off the grid nothing is recorded here;
                                 // found stays true and the prefix loop below takes over.
-                                if (l + colStep * span < arrayLength && m + rowStep * span >= 0 && m + rowStep * span < arrayHeight)
+                                if (l + colStep * span < arrayWidth && m + rowStep * span >= 0 && m + rowStep * span < arrayHeight)
                                 {
                                     forwardMatch = false;
                                     reverseMatch = false;
@@ -283,7 +283,7 @@ namespace WonderWord
                             // After a full-word check, readCol and readRow point just past the
                             // word's end; this stops reading when that cell, or the first next
                             // cell, is off the grid.
-                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0) found = false;
+                            if (readCol == arrayWidth || readRow == arrayHeight || readRow < 0) found = false;
                             while (found)
                             {
                                 // searchHelper accumulates the letters read from the start cell
@@ -305,7 +305,7 @@ namespace WonderWord
                                         // -1. For example, a 4-letter word at row 3 going up gives
                                         // 3 - 4 = -1, which passes because its last letter lands
                                         // on row 0.
-                                        if (l + colStep * span <= arrayLength && m + rowStep * span >= -1 && m + rowStep * span <= arrayHeight)
+                                        if (l + colStep * span <= arrayWidth && m + rowStep * span >= -1 && m + rowStep * span <= arrayHeight)
                                         {
                                             forwardMatch = false;
                                             reverseMatch = false;
@@ -317,7 +317,7 @@ namespace WonderWord
                                             // loop below compares again before moving on.
                                             readCol = l + colStep * i;
                                             readRow = m + rowStep * i;
-                                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0)
+                                            if (readCol == arrayWidth || readRow == arrayHeight || readRow < 0)
                                             {
                                                 forwardMatch = false;
                                                 reverseMatch = false;
@@ -333,7 +333,7 @@ namespace WonderWord
                                                 // The cell after the last letter may be off the
                                                 // grid; only an off-grid cell before the end fails
                                                 // the match.
-                                                if (i != span && (readCol == arrayLength || readRow == arrayHeight || readRow < 0))
+                                                if (i != span && (readCol == arrayWidth || readRow == arrayHeight || readRow < 0))
                                                 {
                                                     forwardMatch = false;
                                                     reverseMatch = false;
@@ -457,7 +457,7 @@ namespace WonderWord
                                     readRow += rowStep;
                                     // Only the right edge is checked for columns; the row check
                                     // covers top and bottom.
-                                    if(readCol == arrayLength || readRow == arrayHeight || readRow < 0) found = false;
+                                    if(readCol == arrayWidth || readRow == arrayHeight || readRow < 0) found = false;
                                 }
                             }
                         }
@@ -486,15 +486,15 @@ namespace WonderWord
             StringBuilder sb = new StringBuilder();
             StringBuilder sb2 = new StringBuilder();
             Dictionary<string, bool> Uwords = new Dictionary<string, bool>();
-            int i, j, k, l, m, maxKey = int.MaxValue, arrayHeight = array.GetLength(0), arrayLength = array[0].Length;
+            int i, j, k, l, m, minKey = int.MaxValue, arrayHeight = array.GetLength(0), arrayWidth = array[0].Length;
             int[,] vectors = new int[,] { { 1, -1 }, { 1, 0 }, { 1, 1 }, { 0, 1 } };
-            used = new byte[arrayLength, arrayHeight];
+            used = new byte[arrayWidth, arrayHeight];
             String[] uArray = new String[arrayHeight];
             //Hope that, at this level, these are painless.
             for (m = 0; m < arrayHeight; m++)
             {
                 uArray[m] = array[m].ToUpper();
-                if (uArray[m].Length != arrayLength) throw new Exception(String.Format("Passed array MUST have the same width. First: {0} This: {1}", arrayLength, uArray[m].Length));
+                if (uArray[m].Length != arrayWidth) throw new Exception(String.Format("Passed array MUST have the same width. First: {0} This: {1}", arrayWidth, uArray[m].Length));
             }
             #region Initial Setup
             SectionTimes[0] = TimeSpan.FromTicks(HighResolutionDateTime.UtcNow.Ticks - nowTime);
@@ -511,7 +511,7 @@ namespace WonderWord
             {
                 if (w.Length > 0)
                 {
-                    if (w.Length < maxKey) maxKey = w.Length;
+                    if (w.Length < minKey) minKey = w.Length;
                     kW = new Keyword(w);
                     if (Uwords.ContainsKey(kW.Upperword) == false)// ignore repeats
                     {
@@ -574,7 +574,7 @@ namespace WonderWord
             #region Find all single characters
             SectionTimes[1] = TimeSpan.FromTicks(HighResolutionDateTime.UtcNow.Ticks - nowTime);
             nowTime = HighResolutionDateTime.UtcNow.Ticks;
-            maxKey--;
+            minKey--;
             StringBuilder searchHelper = new StringBuilder();
             String f;
             bool found;
@@ -589,7 +589,7 @@ namespace WonderWord
             for (m = 0; m < arrayHeight; m++)
             {
                 f = uArray[m];
-                for (l = 0; l < arrayLength; l++)
+                for (l = 0; l < arrayWidth; l++)
                 {
                     textual = f[l].ToString();
                     // One-letter words are recorded under the upper-cased letter with steps 0, 0.
@@ -628,14 +628,14 @@ namespace WonderWord
                             readRow = m + rowStep;
                             // Skip when the next cell is off the grid or the shortest word cannot
                             // fit from here.
-                            if ( readCol == arrayLength || readRow == arrayHeight || readRow < 0 || l + colStep * maxKey >= arrayLength || m + rowStep * maxKey < 0 || m + rowStep * maxKey >= arrayHeight) found = false;
+                            if ( readCol == arrayWidth || readRow == arrayHeight || readRow < 0 || l + colStep * minKey >= arrayWidth || m + rowStep * minKey < 0 || m + rowStep * minKey >= arrayHeight) found = false;
                             kW = lks[0];
                             ok = false;
                             #region Get Compromised String if there is only one keyword and it stays inside the array
                             if (lks.Count == 1 && found)
                             {
                                 span = kW.Length - 1;
-                                if (l + colStep * span < arrayLength && m + rowStep * span >= 0 && m + rowStep * span < arrayHeight)
+                                if (l + colStep * span < arrayWidth && m + rowStep * span >= 0 && m + rowStep * span < arrayHeight)
                                 {
                                     forwardMatch = false;
                                     reverseMatch = false;
@@ -687,7 +687,7 @@ namespace WonderWord
                                 }
                             }
                             #endregion
-                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0) found = false;
+                            if (readCol == arrayWidth || readRow == arrayHeight || readRow < 0) found = false;
                             while (found)
                             {
                                 searchHelper.Append(uArray[readRow][readCol]);
@@ -705,7 +705,7 @@ namespace WonderWord
                                         span = kW.Length;
                                         // span is the word's length, so the bounds use <= and >= -1
                                         // to place its last letter inside the grid.
-                                        if (l + colStep * span <= arrayLength && m + rowStep * span >= -1 && m + rowStep * span <= arrayHeight)
+                                        if (l + colStep * span <= arrayWidth && m + rowStep * span >= -1 && m + rowStep * span <= arrayHeight)
                                         {
                                             forwardMatch = false;
                                             reverseMatch = false;
@@ -715,7 +715,7 @@ namespace WonderWord
                                             i--;
                                             readCol = l + colStep * i;
                                             readRow = m + rowStep * i;
-                                            if (readCol == arrayLength || readRow == arrayHeight || readRow < 0)
+                                            if (readCol == arrayWidth || readRow == arrayHeight || readRow < 0)
                                             {
                                                 forwardMatch = false;
                                                 reverseMatch = false;
@@ -730,7 +730,7 @@ namespace WonderWord
                                                 i++;
                                                 // An off-grid cell right after the last letter does
                                                 // not fail the match.
-                                                if (i != span && (readCol == arrayLength || readRow == arrayHeight || readRow < 0))
+                                                if (i != span && (readCol == arrayWidth || readRow == arrayHeight || readRow < 0))
                                                 {
                                                     forwardMatch = false;
                                                     reverseMatch = false;
@@ -833,7 +833,7 @@ namespace WonderWord
                                     }
                                     readCol += colStep;
                                     readRow += rowStep;
-                                    if(readCol == arrayLength || readRow == arrayHeight || readRow < 0) found = false;
+                                    if(readCol == arrayWidth || readRow == arrayHeight || readRow < 0) found = false;
                                 }
                             }
                         }
@@ -855,7 +855,7 @@ namespace WonderWord
                 List<String> arrayadd, List<String> wordadd, Dictionary<string, bool> Uwords)
         {
             int myArrayWidth = -1, myArrayHeight, addArrayHeight, addArrayWidth = -1;
-            bool equalDimensions = false;
+            bool sideBySide = false;
 
             if (array == null || array.Length == 0) throw new Exception("You must supply an array with data in it");
             if (arrayadd == null) throw new Exception("You must supply a new array");
@@ -868,8 +868,8 @@ namespace WonderWord
             // For example, two grids 5 rows tall, 4 and 3 wide, are joined side by side into rows
             // 7 wide. Two 5 by 5 grids are stacked instead, giving 10 rows.
             if (myArrayHeight == addArrayHeight && (myArrayWidth != addArrayWidth || myArrayHeight > myArrayWidth))
-                equalDimensions = true;
-            if (equalDimensions)
+                sideBySide = true;
+            if (sideBySide)
             {
                 StringBuilder sb = new StringBuilder();
                 int addedWidth = myArrayWidth + addArrayWidth;
