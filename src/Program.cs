@@ -23,8 +23,6 @@ namespace WonderWord
             long nowTime = HighResolutionDateTime.UtcNow.Ticks;
             KeyVals = new Dictionary<string, List<Keyword>>();
             KeyLoks = new Dictionary<string, List<int>>();
-            StringBuilder sb = new StringBuilder();
-            StringBuilder sb2 = new StringBuilder();
             Dictionary<string, bool> Uwords = new Dictionary<string, bool>();
             int i, j, k, l, m, minKey = int.MaxValue, arrayHeight = array.GetLength(0), arrayWidth = array[0].Length;
             // Only four steps, as (column, row): up-right, right, down-right, down. The other four
@@ -159,7 +157,6 @@ namespace WonderWord
             bool forwardMatch, reverseMatch;
             int colStep, rowStep;
             List<int> lak2;
-            bool used2;
             for (m = 0; m < arrayHeight; m++)
             {
                 f = uArray[m];
@@ -383,7 +380,6 @@ namespace WonderWord
                                     // longer words.
                                     if (found && Uwords.ContainsKey(searchHelper.ToString()))
                                     {
-                                        used2 = Uwords[searchHelper.ToString()];
                                         foreach (Keyword kw in lks)
                                         {
                                             // On a forward match the start is the first cell, with
@@ -483,8 +479,6 @@ namespace WonderWord
             long nowTime = HighResolutionDateTime.UtcNow.Ticks;
             KeyVals = new Dictionary<string, List<Keyword>>();
             KeyLoks = new Dictionary<string, List<int>>();
-            StringBuilder sb = new StringBuilder();
-            StringBuilder sb2 = new StringBuilder();
             Dictionary<string, bool> Uwords = new Dictionary<string, bool>();
             int i, j, k, l, m, minKey = int.MaxValue, arrayHeight = array.GetLength(0), arrayWidth = array[0].Length;
             int[,] vectors = new int[,] { { 1, -1 }, { 1, 0 }, { 1, 1 }, { 0, 1 } };
@@ -584,7 +578,7 @@ namespace WonderWord
             bool ok;
             int readCol, readRow, span, rowStep, colStep;
             const int VTX=0, VTY=1;
-            bool forwardMatch, reverseMatch, used2;
+            bool forwardMatch, reverseMatch;
             List<int> lak2;
             for (m = 0; m < arrayHeight; m++)
             {
@@ -772,7 +766,6 @@ namespace WonderWord
                                     // keyword it spells, and reading continues.
                                     if (found && Uwords.ContainsKey(searchHelper.ToString()))
                                     {
-                                        used2 = Uwords[searchHelper.ToString()];
                                         foreach (Keyword kw in lks)
                                         {
                                             if (kw.Upperword == searchHelper.ToString())
