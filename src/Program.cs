@@ -148,51 +148,51 @@ namespace WonderWord
             StringBuilder searchHelper = new StringBuilder();
             String f;
             bool found;
-            String textual;
-            List<int> laH;
+            String letter;
+            List<int> letterLoks;
             List<Keyword> lks;
             bool ok;
             int readCol, readRow, span;
             const int VTX = 0, VTY = 1;
             bool forwardMatch, reverseMatch;
             int colStep, rowStep;
-            List<int> lak2;
+            List<int> wordLoks;
             for (m = 0; m < arrayHeight; m++)
             {
                 f = uArray[m];
                 for (l = 0; l < arrayWidth; l++)
                 {
-                    textual = f[l].ToString();
+                    letter = f[l].ToString();
                     // A one-letter word is recorded at every cell holding it, keyed by the
                     // upper-cased letter rather than OrigWord, with steps 0, 0.
-                    if (Uwords.ContainsKey(textual))
+                    if (Uwords.ContainsKey(letter))
                     {
                         // look up key
                         try
                         {
-                            laH = KeyLoks[textual];
+                            letterLoks = KeyLoks[letter];
                         }
                         catch
                         {
-                            laH = new List<int>();
-                            KeyLoks[textual] = laH;
+                            letterLoks = new List<int>();
+                            KeyLoks[letter] = letterLoks;
                         }
-                        laH.Add(l);
-                        laH.Add(m);
-                        laH.Add(0);
-                        laH.Add(0);
+                        letterLoks.Add(l);
+                        letterLoks.Add(m);
+                        letterLoks.Add(0);
+                        letterLoks.Add(0);
                     }
                     // Only cells whose letter starts some key are searched, once per direction.
-                    if (KeyVals.ContainsKey(textual))
+                    if (KeyVals.ContainsKey(letter))
                     {
                         // look up keys
                         for (k = 0; k < 4; k++)
                         {
                             searchHelper.Clear();
-                            textual = f[l].ToString();
+                            letter = f[l].ToString();
 
-                            lks = KeyVals[textual];
-                            searchHelper.Append(textual);
+                            lks = KeyVals[letter];
+                            searchHelper.Append(letter);
 
                             found = true;
                             kW = lks[0];
@@ -241,37 +241,37 @@ namespace WonderWord
                                     {
                                         try
                                         {
-                                            lak2 = KeyLoks[kW.OrigWord];
+                                            wordLoks = KeyLoks[kW.OrigWord];
                                         }
                                         catch
                                         {
-                                            lak2 = new List<int>();
-                                            KeyLoks[kW.OrigWord] = lak2;
+                                            wordLoks = new List<int>();
+                                            KeyLoks[kW.OrigWord] = wordLoks;
                                         }
-                                        lak2.Add(l);
-                                        lak2.Add(m);
-                                        lak2.Add(colStep);
-                                        lak2.Add(rowStep);
+                                        wordLoks.Add(l);
+                                        wordLoks.Add(m);
+                                        wordLoks.Add(colStep);
+                                        wordLoks.Add(rowStep);
                                     }
                                     else if (reverseMatch)
                                     {
                                         try
                                         {
-                                            lak2 = KeyLoks[kW.OrigWord];
+                                            wordLoks = KeyLoks[kW.OrigWord];
                                         }
                                         catch
                                         {
-                                            lak2 = new List<int>();
-                                            KeyLoks[kW.OrigWord] = lak2;
+                                            wordLoks = new List<int>();
+                                            KeyLoks[kW.OrigWord] = wordLoks;
                                         }
                                         span = kW.OrigWord.Length - 1;
                                         // For example, reading right from column 2, row 5 as T, A,
                                         // C finds "CAT" starting at column 4, row 5 with steps -1,
                                         // 0.
-                                        lak2.Add(l + colStep * span);
-                                        lak2.Add(m + rowStep * span);
-                                        lak2.Add(colStep * -1);
-                                        lak2.Add(rowStep * -1);
+                                        wordLoks.Add(l + colStep * span);
+                                        wordLoks.Add(m + rowStep * span);
+                                        wordLoks.Add(colStep * -1);
+                                        wordLoks.Add(rowStep * -1);
                                     }
                                     else found = false;
                                 }
@@ -340,34 +340,34 @@ namespace WonderWord
                                             {
                                                 try
                                                 {
-                                                    lak2 = KeyLoks[kW.OrigWord];
+                                                    wordLoks = KeyLoks[kW.OrigWord];
                                                 }
                                                 catch
                                                 {
-                                                    lak2 = new List<int>();
-                                                    KeyLoks[kW.OrigWord] = lak2;
+                                                    wordLoks = new List<int>();
+                                                    KeyLoks[kW.OrigWord] = wordLoks;
                                                 }
-                                                lak2.Add(l);
-                                                lak2.Add(m);
-                                                lak2.Add(colStep);
-                                                lak2.Add(rowStep);
+                                                wordLoks.Add(l);
+                                                wordLoks.Add(m);
+                                                wordLoks.Add(colStep);
+                                                wordLoks.Add(rowStep);
                                             }
                                             else if (reverseMatch)
                                             {
                                                 try
                                                 {
-                                                    lak2 = KeyLoks[kW.OrigWord];
+                                                    wordLoks = KeyLoks[kW.OrigWord];
                                                 }
                                                 catch
                                                 {
-                                                    lak2 = new List<int>();
-                                                    KeyLoks[kW.OrigWord] = lak2;
+                                                    wordLoks = new List<int>();
+                                                    KeyLoks[kW.OrigWord] = wordLoks;
                                                 }
                                                 i = kW.OrigWord.Length - 1;
-                                                lak2.Add(l + colStep * i);
-                                                lak2.Add(m + rowStep * i);
-                                                lak2.Add(colStep * -1);
-                                                lak2.Add(rowStep * -1);
+                                                wordLoks.Add(l + colStep * i);
+                                                wordLoks.Add(m + rowStep * i);
+                                                wordLoks.Add(colStep * -1);
+                                                wordLoks.Add(rowStep * -1);
                                             }
                                         }
                                         // Clearing here ends this direction; the next direction
@@ -389,34 +389,34 @@ namespace WonderWord
                                             {
                                                 try
                                                 {
-                                                    lak2 = KeyLoks[kw.OrigWord];
+                                                    wordLoks = KeyLoks[kw.OrigWord];
                                                 }
                                                 catch
                                                 {
-                                                    lak2 = new List<int>();
-                                                    KeyLoks[kw.OrigWord] = lak2;
+                                                    wordLoks = new List<int>();
+                                                    KeyLoks[kw.OrigWord] = wordLoks;
                                                 }
-                                                lak2.Add(l);
-                                                lak2.Add(m);
-                                                lak2.Add(colStep);
-                                                lak2.Add(rowStep);
+                                                wordLoks.Add(l);
+                                                wordLoks.Add(m);
+                                                wordLoks.Add(colStep);
+                                                wordLoks.Add(rowStep);
                                             }
                                             else if (kw.ReverseWord == searchHelper.ToString())
                                             {
                                                 try
                                                 {
-                                                    lak2 = KeyLoks[kw.OrigWord];
+                                                    wordLoks = KeyLoks[kw.OrigWord];
                                                 }
                                                 catch
                                                 {
-                                                    lak2 = new List<int>();
-                                                    KeyLoks[kw.OrigWord] = lak2;
+                                                    wordLoks = new List<int>();
+                                                    KeyLoks[kw.OrigWord] = wordLoks;
                                                 }
                                                 i = kw.OrigWord.Length - 1;
-                                                lak2.Add(l + colStep * i);
-                                                lak2.Add(m + rowStep * i);
-                                                lak2.Add(colStep * -1);
-                                                lak2.Add(rowStep * -1);
+                                                wordLoks.Add(l + colStep * i);
+                                                wordLoks.Add(m + rowStep * i);
+                                                wordLoks.Add(colStep * -1);
+                                                wordLoks.Add(rowStep * -1);
                                             }
                                         }
                                         if (lks.Count == 1)
@@ -572,46 +572,46 @@ namespace WonderWord
             StringBuilder searchHelper = new StringBuilder();
             String f;
             bool found;
-            String textual;
-            List<int> laH;
+            String letter;
+            List<int> letterLoks;
             List<Keyword> lks;
             bool ok;
             int readCol, readRow, span, rowStep, colStep;
             const int VTX=0, VTY=1;
             bool forwardMatch, reverseMatch;
-            List<int> lak2;
+            List<int> wordLoks;
             for (m = 0; m < arrayHeight; m++)
             {
                 f = uArray[m];
                 for (l = 0; l < arrayWidth; l++)
                 {
-                    textual = f[l].ToString();
+                    letter = f[l].ToString();
                     // One-letter words are recorded under the upper-cased letter with steps 0, 0.
-                    if (Uwords.ContainsKey(textual))
+                    if (Uwords.ContainsKey(letter))
                     {
                         //lookup key
-                        if (KeyLoks.ContainsKey(textual))
-                            laH = KeyLoks[textual];
+                        if (KeyLoks.ContainsKey(letter))
+                            letterLoks = KeyLoks[letter];
                         else
                         {
-                            laH = new List<int>();
-                            KeyLoks[textual] = laH;
+                            letterLoks = new List<int>();
+                            KeyLoks[letter] = letterLoks;
                         }
-                        laH.Add(l);
-                        laH.Add(m);
-                        laH.Add(0);
-                        laH.Add(0);
+                        letterLoks.Add(l);
+                        letterLoks.Add(m);
+                        letterLoks.Add(0);
+                        letterLoks.Add(0);
                     }
-                    if (KeyVals.ContainsKey(textual))
+                    if (KeyVals.ContainsKey(letter))
                     {
                         //look up keys
                         for (k = 0; k < 4; k++)
                         {
                             searchHelper.Clear();
-                            textual = f[l].ToString();
+                            letter = f[l].ToString();
 
-                            lks = KeyVals[textual];
-                            searchHelper.Append(textual);
+                            lks = KeyVals[letter];
+                            searchHelper.Append(letter);
 
                             found = true;
                             // rowStep is the row step and colStep the column step, so colStep is
@@ -651,31 +651,31 @@ namespace WonderWord
                                     if (forwardMatch)
                                     {
                                         if (KeyLoks.ContainsKey(kW.OrigWord))
-                                            lak2 = KeyLoks[kW.OrigWord];
+                                            wordLoks = KeyLoks[kW.OrigWord];
                                         else
                                         {
-                                            lak2 = new List<int>();
-                                            KeyLoks[kW.OrigWord] = lak2;
+                                            wordLoks = new List<int>();
+                                            KeyLoks[kW.OrigWord] = wordLoks;
                                         }
-                                        lak2.Add(l);
-                                        lak2.Add(m);
-                                        lak2.Add(colStep);
-                                        lak2.Add(rowStep);
+                                        wordLoks.Add(l);
+                                        wordLoks.Add(m);
+                                        wordLoks.Add(colStep);
+                                        wordLoks.Add(rowStep);
                                     }
                                     else if (reverseMatch)
                                     {
                                         if (KeyLoks.ContainsKey(kW.OrigWord))
-                                            lak2 = KeyLoks[kW.OrigWord];
+                                            wordLoks = KeyLoks[kW.OrigWord];
                                         else
                                         {
-                                            lak2 = new List<int>();
-                                            KeyLoks[kW.OrigWord] = lak2;
+                                            wordLoks = new List<int>();
+                                            KeyLoks[kW.OrigWord] = wordLoks;
                                         }
                                         span = kW.OrigWord.Length - 1;
-                                        lak2.Add(l + colStep * span);
-                                        lak2.Add(m + rowStep * span);
-                                        lak2.Add(colStep * -1);
-                                        lak2.Add(rowStep * -1);
+                                        wordLoks.Add(l + colStep * span);
+                                        wordLoks.Add(m + rowStep * span);
+                                        wordLoks.Add(colStep * -1);
+                                        wordLoks.Add(rowStep * -1);
                                     }
                                     else found = false;
                                 }
@@ -733,31 +733,31 @@ namespace WonderWord
                                             if (forwardMatch)
                                             {
                                                 if (KeyLoks.ContainsKey(kW.OrigWord))
-                                                    lak2 = KeyLoks[kW.OrigWord];
+                                                    wordLoks = KeyLoks[kW.OrigWord];
                                                 else
                                                 {
-                                                    lak2 = new List<int>();
-                                                    KeyLoks[kW.OrigWord] = lak2;
+                                                    wordLoks = new List<int>();
+                                                    KeyLoks[kW.OrigWord] = wordLoks;
                                                 }
-                                                lak2.Add(l);
-                                                lak2.Add(m);
-                                                lak2.Add(colStep);
-                                                lak2.Add(rowStep);
+                                                wordLoks.Add(l);
+                                                wordLoks.Add(m);
+                                                wordLoks.Add(colStep);
+                                                wordLoks.Add(rowStep);
                                             }
                                             else if (reverseMatch)
                                             {
                                                 if (KeyLoks.ContainsKey(kW.OrigWord))
-                                                    lak2 = KeyLoks[kW.OrigWord];
+                                                    wordLoks = KeyLoks[kW.OrigWord];
                                                 else
                                                 {
-                                                    lak2 = new List<int>();
-                                                    KeyLoks[kW.OrigWord] = lak2;
+                                                    wordLoks = new List<int>();
+                                                    KeyLoks[kW.OrigWord] = wordLoks;
                                                 }
                                                 span = kW.OrigWord.Length - 1;
-                                                lak2.Add(l + colStep * span);
-                                                lak2.Add(m + rowStep * span);
-                                                lak2.Add(colStep * -1);
-                                                lak2.Add(rowStep * -1);
+                                                wordLoks.Add(l + colStep * span);
+                                                wordLoks.Add(m + rowStep * span);
+                                                wordLoks.Add(colStep * -1);
+                                                wordLoks.Add(rowStep * -1);
                                             }
                                         }
                                         found = false; searchHelper.Clear();
@@ -771,31 +771,31 @@ namespace WonderWord
                                             if (kw.Upperword == searchHelper.ToString())
                                             {
                                                 if (KeyLoks.ContainsKey(kw.OrigWord))
-                                                    lak2 = KeyLoks[kw.OrigWord];
+                                                    wordLoks = KeyLoks[kw.OrigWord];
                                                 else
                                                 {
-                                                    lak2 = new List<int>();
-                                                    KeyLoks[kw.OrigWord] = lak2;
+                                                    wordLoks = new List<int>();
+                                                    KeyLoks[kw.OrigWord] = wordLoks;
                                                 }
-                                                lak2.Add(l);
-                                                lak2.Add(m);
-                                                lak2.Add(colStep);
-                                                lak2.Add(rowStep);
+                                                wordLoks.Add(l);
+                                                wordLoks.Add(m);
+                                                wordLoks.Add(colStep);
+                                                wordLoks.Add(rowStep);
                                             }
                                             else if (kw.ReverseWord == searchHelper.ToString())
                                             {
                                                 if (KeyLoks.ContainsKey(kw.OrigWord))
-                                                    lak2 = KeyLoks[kw.OrigWord];
+                                                    wordLoks = KeyLoks[kw.OrigWord];
                                                 else
                                                 {
-                                                    lak2 = new List<int>();
-                                                    KeyLoks[kw.OrigWord] = lak2;
+                                                    wordLoks = new List<int>();
+                                                    KeyLoks[kw.OrigWord] = wordLoks;
                                                 }
                                                 span = kw.OrigWord.Length - 1;
-                                                lak2.Add(l + colStep * span);
-                                                lak2.Add(m + rowStep * span);
-                                                lak2.Add(colStep * -1);
-                                                lak2.Add(rowStep * -1);
+                                                wordLoks.Add(l + colStep * span);
+                                                wordLoks.Add(m + rowStep * span);
+                                                wordLoks.Add(colStep * -1);
+                                                wordLoks.Add(rowStep * -1);
                                             }
                                         }
                                         if (lks.Count == 1)
