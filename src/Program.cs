@@ -8,7 +8,7 @@ namespace WonderWord
 {
     partial class Program
     {
-        #region aCode
+        #region WonderWord
         /// <summary>
         /// Finds each word of words in the grid. Every row is upper-cased and must have the width
         /// of the first row; an empty array throws on array[0]. KeyLoks maps each found word to
@@ -207,7 +207,7 @@ namespace WonderWord
                             // = 10, so nothing fits. The left edge is never checked, since the
                             // column step is 0 or 1.
                             if (readCol == arrayWidth || readRow == arrayHeight || readRow < 0 || l + colStep*minKey >= arrayWidth || m + rowStep *minKey < 0 || m + rowStep * minKey >= arrayHeight) found = false;
-                            #region Get Compromised String if there is only one keyword and it stays inside the array
+                            #region Get Complete String if there is only one keyword and it stays inside the array
                             // One keyword owns this first letter, so the whole word is compared at
                             // once instead of prefix by prefix.
                             if (lks.Count == 1 && found)
@@ -625,7 +625,7 @@ namespace WonderWord
                             if ( readCol == arrayWidth || readRow == arrayHeight || readRow < 0 || l + colStep * minKey >= arrayWidth || m + rowStep * minKey < 0 || m + rowStep * minKey >= arrayHeight) found = false;
                             kW = lks[0];
                             ok = false;
-                            #region Get Compromised String if there is only one keyword and it stays inside the array
+                            #region Get Complete String if there is only one keyword and it stays inside the array
                             if (lks.Count == 1 && found)
                             {
                                 span = kW.Length - 1;
